@@ -1,0 +1,185 @@
+using System;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Security.Cryptography;
+
+namespace NFSSABooster
+{
+    /// <summary>
+    /// Shadows System.Convert for all code in this namespace. Dots become commas before parsing:
+    /// "1.5" is passed on as "1,5".
+    /// </summary>
+    internal class Convert
+    {
+        public static float ToSingle(string str)
+        {
+            str = str.Replace('.', ',');
+
+            return System.Convert.ToSingle(str);
+        }
+
+        public static int ToInt32(string str)
+        {
+            str = str.Replace('.', ',');
+
+            return System.Convert.ToInt32(str);
+        }
+    }
+
+    class Utility
+    {
+        // https://msdn.microsoft.com/en-us/library/windows/desktop/ms681381(v=vs.85).aspx
+        private const int
+            ERROR_SHARING_VIOLATION = 32,
+            ERROR_LOCK_VIOLATION = 33;
+
+        public static string GetMD5(byte[] data)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return HexStringFromBytes(md5.ComputeHash(data));
+            }
+        }
+
+        public static string GetMD5(string data)
+        {
+            // Encoding.ASCII turns every non-ASCII character into "?", so strings that differ only
+            // there share a hash.
+            return GetMD5(Encoding.ASCII.GetBytes(data));
+        }
+
+        /// <summary>
+        /// Two lowercase hex digits per byte, so an MD5 hash gives 32 characters.
+        /// </summary>
+        public static string HexStringFromBytes(byte[] bytes)
+        {
+            var sb = new StringBuilder();
+            foreach (byte b in bytes)
+            {
+                var hex = b.ToString("x2");
+                sb.Append(hex);
+            }
+            return sb.ToString();
+        }
+
+        public static byte[] Compress(byte[] raw)
+        {
+            using (MemoryStream memory = new MemoryStream())
+            {
+                // leaveOpen keeps memory usable after the gzip stream closes. The gzip footer is
+                // written only on that close, so ToArray must come after it.
+                using (GZipStream gzip = new GZipStream(memory, CompressionMode.Compress, true))
+                {
+                    gzip.Write(raw, 0, raw.Length);
+                }
+                return memory.ToArray();
+            }
+        }
+
+        public static byte[] Decompress(byte[] gzip)
+        {
+            using (GZipStream stream = new GZipStream(new MemoryStream(gzip), CompressionMode.Decompress))
+            {
+                const int size = 4096;
+                byte[] buffer = new byte[size];
+                using (MemoryStream memory = new MemoryStream())
+                {
+                    int count = 0;
+                    do
+                    {
+                        // Read returns 0 only at the end of the stream; shorter reads just
+                        // continue.
+                        count = stream.Read(buffer, 0, size);
+                        if (count > 0)
+                        {
+                            memory.Write(buffer, 0, count);
+                        }
+                    }
+                    while (count > 0);
+                    return memory.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same unlimited retry as FileEx, every 2 ms.
+        /// </summary>
+        public static string[] FileReadAllLines_Locked(string file)
+        {
+            try
+            {
+                return File.ReadAllLines(file);
+            }
+            catch (Exception)
+            {
+                Thread.Sleep(2);
+                return FileReadAllLines_Locked(file);
+            }
+        }
+
+        public static void FileDelete_Locked(string file)
+        {
+            try
+            {
+                File.Delete(file);
+            }
+            catch (Exception)
+            {
+                Thread.Sleep(2);
+                FileDelete_Locked(file);
+            }
+        }
+
+        public static void FileMove_Locked(string file1, string file2)
+        {
+            try
+            {
+                File.Move(file1, file2);
+            }
+            catch (Exception)
+            {
+                Thread.Sleep(2);
+                FileMove_Locked(file1, file2);
+            }
+        }
+
+        private static Boolean IsFileLocked_CheckException(Exception exception)
+        {
+            // The low 16 bits of the HRESULT are the Win32 error code: 0x80070020 gives 32, a
+            // sharing violation.
+            int errorCode = Marshal.GetHRForException(exception) & ((1 << 16) - 1);
+            return errorCode == ERROR_SHARING_VIOLATION || errorCode == ERROR_LOCK_VIOLATION;
+        }
+
+        public static Boolean IsFileLocked(String filePath)
+        {
+            try
+            {
+                // An exclusive read-write open fails while any other handle is open. A missing
+                // file or another I/O error counts as unlocked. UnauthorizedAccessException is not
+                // an IOException and propagates.
+                using (FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    if (stream != null)
+                    {
+                        stream.Close();
+                    }
+                }
+            }
+            catch (IOException exception)
+            {
+                if (IsFileLocked_CheckException(exception))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+    }
+}

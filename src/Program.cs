@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Timers;
 using NFSSABooster.Forms;
@@ -35,7 +36,7 @@ namespace NFSSABooster
         {
             // The count includes this process, so more than one match means another instance is
             // running. Matching relies on the executable being named NFSSABooster.
-            if (Process.GetProcessesByName(AutoRunKeyName).Length > 1)
+            if (Process.GetProcessesByName(AutoRunKeyName).Length > 1 || OtherMonoInstance())
             {
                 MessageBox.Show("Another instance of NFS:SA Booster is already running.", "NFS:SA Booster", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
@@ -61,6 +62,20 @@ namespace NFSSABooster
 
             Application.EnableVisualStyles();
             Application.Run(MainForm);
+        }
+
+        /// <summary>
+        /// Under Mono another instance's process bears the runtime's name, and its command line
+        /// names the executable.
+        /// </summary>
+        private static bool OtherMonoInstance()
+        {
+            foreach (Process p in Process.GetProcessesByName("mono-sgen"))
+            {
+                string cmdline = "/proc/" + p.Id + "/cmdline";
+                if (File.Exists(cmdline) && File.ReadAllText(cmdline).Split('\0').Any(a => Path.GetFileName(a) == AutoRunKeyName + ".exe")) return true;
+            }
+            return false;
         }
 
         public static void OnOutdatedVersion()

@@ -23,6 +23,11 @@ namespace NFSSABooster
             return System.Convert.ToSingle(str);
         }
 
+        public static float ToSingle(string str, IFormatProvider provider)
+        {
+            return System.Convert.ToSingle(str, provider);
+        }
+
         public static int ToInt32(string str)
         {
             str = str.Replace('.', ',');

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Drawing.Imaging;
 using System.IO;
 using System.IO.Compression;
@@ -11,16 +12,16 @@ using System.Security.Cryptography;
 namespace NFSSABooster
 {
     /// <summary>
-    /// Shadows System.Convert for all code in this namespace. Dots become commas before parsing:
-    /// "1.5" is passed on as "1,5".
+    /// Shadows System.Convert for all code in this namespace. ToSingle takes '.' or ',' as the
+    /// decimal separator in any culture: "1.5" and "1,5" both give 1.5.
     /// </summary>
     internal class Convert
     {
         public static float ToSingle(string str)
         {
-            str = str.Replace('.', ',');
+            str = str.Replace(',', '.');
 
-            return System.Convert.ToSingle(str);
+            return System.Convert.ToSingle(str, CultureInfo.InvariantCulture);
         }
 
         public static float ToSingle(string str, IFormatProvider provider)

@@ -20,7 +20,7 @@ namespace NFSSABooster.Tests
             BPath._TEMPPath = Path.Combine(Root, "temp") + Path.DirectorySeparatorChar;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(Root, true);
         }

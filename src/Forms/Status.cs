@@ -23,7 +23,7 @@ namespace NFSSABooster.Forms
             string missing = "";
             foreach (string pack in new string[] { "vinyls.pack", "decals.pack" })
             {
-                if (!File.Exists(BPath.GetNFSSA(@"ngui-dprvd\") + pack)) missing += " ngui-dprvd\\" + pack;
+                if (!File.Exists(BPath.GetNFSSA(@"ngui-dprvd\") + pack)) missing += "\n  ngui-dprvd\\" + pack;
             }
             if (missing == "") return false;
             BeginInvoke(new MethodInvoker(delegate

@@ -84,6 +84,7 @@ namespace NFSSABooster.Forms
             this.Name = "Main";
             this.Text = "NFS:SA Booster";
             this.Load += new System.EventHandler(this.Main_Load);
+            this.Shown += new System.EventHandler(this.Main_Shown);
             ((System.ComponentModel.ISupportInitialize)(this.logoBox)).EndInit();
             this.ResumeLayout(false);
         }

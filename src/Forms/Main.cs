@@ -21,7 +21,6 @@ namespace NFSSABooster.Forms
             {
                 autorunBox.Checked = key.GetValue(Program.AutoRunKeyName) != null;
             }
-            if (Program.ByAutorun) WindowState = FormWindowState.Minimized;
         }
 
         private void Main_Load(object sender, EventArgs e)
@@ -36,6 +35,14 @@ namespace NFSSABooster.Forms
             UpdateStatusText();
             statusTimer.Start();
             Activity.Start();
+        }
+
+        /// <summary>
+        /// Mono minimizes a window only once it is on screen, so this waits for the shown window.
+        /// </summary>
+        private void Main_Shown(object sender, EventArgs e)
+        {
+            if (Program.ByAutorun) BeginInvoke(new MethodInvoker(delegate { WindowState = FormWindowState.Minimized; }));
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -137,7 +136,7 @@ namespace NFSSABooster.Tests
         [Fact]
         public void PaintjobDrawsBodyColourAndVinylTint()
         {
-            Vinilizer.CreatePaintjob(Paintjob.Take(4).Concat(new[] { "CREWLOGO;150 150 150 150 180;0,0,9,100" }).Select((l, i) => i == 1 ? "false" : l).ToArray());
+            Vinilizer.CreatePaintjob(new[] { "paintjob", "false", "0 9 9", Paintjob[3], "CREWLOGO;150 150 150 150 180;0,0,9,100" });
             using (Bitmap bmp = new Bitmap(BPath.GetTemp("") + "VinilizerRT.bmp"))
             {
                 Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), bmp.GetPixel(1000, 1000).ToArgb());

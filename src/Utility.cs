@@ -21,7 +21,7 @@ namespace NFSSABooster
         {
             str = str.Replace(',', '.');
 
-            return System.Convert.ToSingle(str, CultureInfo.InvariantCulture);
+            return ToSingle(str, CultureInfo.InvariantCulture);
         }
 
         public static float ToSingle(string str, IFormatProvider provider)

@@ -11,9 +11,8 @@ namespace NFSSABooster.Tests
     /// <summary>
     /// The built program, run with mono as a user runs it, against a game side played here.
     /// </summary>
-    public class ConnectionTests : IDisposable
+    public class ConnectionTests : TempFolders
     {
-        readonly string Root = Path.Combine(Path.GetTempPath(), "nfssab-" + Guid.NewGuid().ToString("N"));
         readonly string Booster;
         readonly StringBuilder Output = new StringBuilder();
         readonly Process Program;
@@ -21,17 +20,13 @@ namespace NFSSABooster.Tests
 
         public ConnectionTests()
         {
-            string game = Path.Combine(Root, "game");
-            string resources = Path.Combine(game, "mods", "deathmatch", "resources");
-            Booster = Path.Combine(resources, "ngui-cache", "booster") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(Booster);
-            Directory.CreateDirectory(Path.Combine(resources, "ngui-dprvd"));
+            Booster = BPath.GetNFSSA(@"ngui-cache\booster\");
             Directory.CreateDirectory(Path.Combine(Root, "config", "NFSSABoster"));
-            File.WriteAllText(Path.Combine(Root, "config", "NFSSABoster", "initialized"), game);
-            Packs.Write(Path.Combine(resources, "ngui-dprvd", "vinyls.pack"),
+            File.WriteAllText(Path.Combine(Root, "config", "NFSSABoster", "initialized"), BPath._MTAPath);
+            Packs.Write(BPath.GetNFSSA(@"ngui-dprvd\") + "vinyls.pack",
                 Packs.Entry("DATAFILE", "Plain;0 0 1 1 0 0 100 100 100 100 180 0"),
                 Packs.Entry("Plain.layer1", Color.White));
-            Packs.Write(Path.Combine(resources, "ngui-dprvd", "decals.pack"), Packs.Entry("1", Color.White, 256, 64));
+            Packs.Write(BPath.GetNFSSA(@"ngui-dprvd\") + "decals.pack", Packs.Entry("1", Color.White, 256, 64));
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NFSSABooster.exe") + "\"");
             start.UseShellExecute = false;
@@ -47,11 +42,11 @@ namespace NFSSABooster.Tests
             Program.BeginErrorReadLine();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Program.Kill();
             Program.WaitForExit();
-            Directory.Delete(Root, true);
+            base.Dispose();
         }
 
         /// <summary>

@@ -4,8 +4,9 @@ using System.Threading;
 namespace NFSSABooster
 {
     /// <summary>
-    /// Each wrapper repeats the call after 5 ms on any exception, with no retry limit. It returns
-    /// only once the call succeeds, so callers block for as long as the error lasts.
+    /// Each wrapper repeats the call after 5 ms while the file is locked (a sharing or lock
+    /// violation), with no retry limit, so callers block for as long as the lock lasts. Any other
+    /// error, such as a missing file or an existing move target, is thrown at once.
     /// </summary>
     class FileEx
     {
@@ -17,7 +18,7 @@ namespace NFSSABooster
             {
                 File.WriteAllText(file, data);
             }
-            catch
+            catch (IOException e) when (Utility.IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(EXCEPTION_INTERVAL);
                 WriteAllText(file, data);
@@ -30,7 +31,7 @@ namespace NFSSABooster
             {
                 return File.ReadAllLines(file);
             }
-            catch
+            catch (IOException e) when (Utility.IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(EXCEPTION_INTERVAL);
                 return ReadAllLines(file);
@@ -43,7 +44,7 @@ namespace NFSSABooster
             {
                 File.WriteAllBytes(file, data);
             }
-            catch
+            catch (IOException e) when (Utility.IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(EXCEPTION_INTERVAL);
                 WriteAllBytes(file, data);
@@ -56,7 +57,7 @@ namespace NFSSABooster
             {
                 return File.ReadAllBytes(file);
             }
-            catch
+            catch (IOException e) when (Utility.IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(EXCEPTION_INTERVAL);
                 return ReadAllBytes(file);
@@ -71,7 +72,7 @@ namespace NFSSABooster
                 // returns at once.
                 File.Delete(file);
             }
-            catch
+            catch (IOException e) when (Utility.IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(EXCEPTION_INTERVAL);
                 Delete(file);
@@ -84,7 +85,7 @@ namespace NFSSABooster
             {
                 File.Move(file1, file2);
             }
-            catch
+            catch (IOException e) when (Utility.IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(EXCEPTION_INTERVAL);
                 Move(file1, file2);

@@ -113,7 +113,7 @@ namespace NFSSABooster
         }
 
         /// <summary>
-        /// Same unlimited retry as FileEx, every 2 ms.
+        /// Same unlimited retry while the file is locked as FileEx, every 2 ms.
         /// </summary>
         public static string[] FileReadAllLines_Locked(string file)
         {
@@ -121,7 +121,7 @@ namespace NFSSABooster
             {
                 return File.ReadAllLines(file);
             }
-            catch (Exception)
+            catch (IOException e) when (IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(2);
                 return FileReadAllLines_Locked(file);
@@ -134,7 +134,7 @@ namespace NFSSABooster
             {
                 File.Delete(file);
             }
-            catch (Exception)
+            catch (IOException e) when (IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(2);
                 FileDelete_Locked(file);
@@ -147,14 +147,14 @@ namespace NFSSABooster
             {
                 File.Move(file1, file2);
             }
-            catch (Exception)
+            catch (IOException e) when (IsFileLocked_CheckException(e))
             {
                 Thread.Sleep(2);
                 FileMove_Locked(file1, file2);
             }
         }
 
-        private static Boolean IsFileLocked_CheckException(Exception exception)
+        public static Boolean IsFileLocked_CheckException(Exception exception)
         {
             // The low 16 bits of the HRESULT are the Win32 error code: 0x80070020 gives 32, a
             // sharing violation.

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace NFSSABooster.Tests
@@ -72,6 +73,35 @@ namespace NFSSABooster.Tests
             }
             Assert.False(File.Exists(idle));
             Assert.Equal(new byte[10], TextureCache.GetCached("fresh"));
+        }
+
+        [Fact]
+        public void FileWrappersWaitOutALockAndThrowOtherErrors()
+        {
+            string file = Path.Combine(Root, "locked"), moved = Path.Combine(Root, "moved");
+            File.WriteAllText(file, "data");
+            File.WriteAllText(moved, "");
+            Task<byte[]> read;
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                read = Task.Run(() => FileEx.ReadAllBytes(file));
+                Thread.Sleep(100);
+                Assert.False(read.IsCompleted);
+            }
+            Assert.Equal("data", Encoding.ASCII.GetString(read.Result));
+
+            Assert.IsType<FileNotFoundException>(Thrown(() => FileEx.ReadAllBytes(Path.Combine(Root, "missing"))));
+            Assert.IsType<FileNotFoundException>(Thrown(() => Utility.FileReadAllLines_Locked(Path.Combine(Root, "missing"))));
+            Assert.IsType<UnauthorizedAccessException>(Thrown(() => Utility.FileDelete_Locked(Root)));
+            Assert.IsAssignableFrom<IOException>(Thrown(() => FileEx.Move(file, moved)));
+            Assert.IsAssignableFrom<IOException>(Thrown(() => Utility.FileMove_Locked(file, moved)));
+        }
+
+        static Exception Thrown(Action action)
+        {
+            Task task = Task.Run(action);
+            Assert.True(Task.WaitAny(new[] { task }, 5000) == 0, "still retrying");
+            return task.Exception?.InnerException;
         }
     }
 }

@@ -16,8 +16,8 @@ namespace NFSSABooster
         private static float DRT_SCALE = 1.0f;
         private static Bitmap VinilizerRT = new Bitmap(1024, 1024);
         private static Bitmap DecalizerRT = new Bitmap(512, 512, PixelFormat.Format32bppArgb);
-        private static bool VinilizerBusy = false;
-        private static bool DecalizerBusy = false;
+        private static int VinilizerBusy = 0;
+        private static int DecalizerBusy = 0;
 
         /// <summary>
         /// Disposes the current targets and replaces them with new ones, so callers must not be
@@ -63,8 +63,9 @@ namespace NFSSABooster
         /// </summary>
         public static void CreateDecals(string[] lines)
         {
-            while (DecalizerBusy) Thread.Sleep(1);
-            DecalizerBusy = true;
+            while (Interlocked.CompareExchange(ref DecalizerBusy, 1, 0) != 0) Thread.Sleep(1);
+            try
+            {
             string[] t = lines[1].Split(' ');
 			// Clears the whole 512- or 256-pixel target before drawing, so slots left as "0" come
 			// out fully transparent rather than keeping the previous call's decals.
@@ -137,11 +138,16 @@ namespace NFSSABooster
 							
 							nfssa.DrawImage(VinylContainer.GetDecal(decal), new Rectangle((int)(x*DRT_SCALE), (int)(y*DRT_SCALE), (int)(256*DRT_SCALE), (int)(64*DRT_SCALE)), 0, 0, 256, 64, GraphicsUnit.Pixel, imageAttributes);
                         }
+                        imageAttributes.Dispose();
                     }
                 }
             }
             DecalizerRT.Save(BPath.GetTemp("") + "DecalizerRT.png", ImageFormat.Png);
-            DecalizerBusy = false;
+            }
+            finally
+            {
+                DecalizerBusy = 0;
+            }
         }
 
         /// <summary>
@@ -150,8 +156,9 @@ namespace NFSSABooster
         /// </summary>
         public static void CreatePaintjob(string[] lines)
         {
-            while (VinilizerBusy) Thread.Sleep(1);
-            VinilizerBusy = true;
+            while (Interlocked.CompareExchange(ref VinilizerBusy, 1, 0) != 0) Thread.Sleep(1);
+            try
+            {
             string w = lines[1];
 			string[] t = lines[2].Split(' ');
 			fRGB color = fRGB.FromStringHSV(t[0], t[1], t[2]);
@@ -390,7 +397,11 @@ namespace NFSSABooster
             }
             // The result is saved as BMP, whereas the decal target is saved as PNG.
             VinilizerRT.Save(BPath.GetTemp("") + "VinilizerRT.bmp", ImageFormat.Bmp);
-            VinilizerBusy = false;
+            }
+            finally
+            {
+                VinilizerBusy = 0;
+            }
         }
     }
 }

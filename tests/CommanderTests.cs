@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace NFSSABooster.Tests
@@ -125,6 +126,16 @@ namespace NFSSABooster.Tests
         {
             Assert.Equal("fail", Run());
             Assert.Contains("---", File.ReadAllText(BPath.GetTemp("") + "error.log"));
+        }
+
+        [Fact]
+        public void FailedRenderDoesNotHoldUpTheNext()
+        {
+            Assert.Equal("fail", Run("paintjob", "false", "0 9"));
+            Assert.Equal("fail", Run("decals", "1;120,9"));
+            Task<string> next = Task.Run(() => Run("paintjob", "false", "0 9 9") + Run("decals", "1"));
+            Assert.True(next.Wait(20000), "still waiting for the failed render");
+            Assert.Equal("okok", next.Result);
         }
 
         [Fact]

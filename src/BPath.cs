@@ -7,7 +7,7 @@ namespace NFSSABooster
 {
     class BPath
     {
-        public static string _MTAPath = "E:\\mta sa\\mods\\deathmatch\\resources\\";
+        public static string _MTAPath = "E:\\mta sa\\";
         public static string _TEMPPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\NFSSABoster\";
 
         /// <summary>

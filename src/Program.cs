@@ -47,10 +47,13 @@ namespace NFSSABooster
             if (File.Exists(BPath.GetTemp("") + "version"))
             {
                 // Convert here is NFSSABooster.Convert, which shadows System.Convert. A stored
-                // count other than VersionCount removes the "initialized" marker.
+                // count other than VersionCount removes the "initialized" marker and has the next
+                // cache recount drop every cached texture.
                 if (Convert.ToInt32(File.ReadAllText(BPath.GetTemp("") + "version").Trim()) != Program.VersionCount)
+                {
                     File.Delete(BPath.GetTemp("") + "initialized");
-                ResetVersion = true;
+                    ResetVersion = true;
+                }
             }
             File.WriteAllText(BPath.GetTemp("") + "version", Program.VersionCount.ToString());
 

@@ -114,20 +114,21 @@ namespace NFSSABooster
 
         /// <summary>
         /// Always returns 32bpp ARGB, which the LockBits tint loops rely on. Other formats are
-        /// redrawn into a new bitmap.
+        /// redrawn into a new bitmap, pixel for pixel. GDI+ reads the stream for as long as the
+        /// image lives, so a returned 32bpp image keeps its stream open.
         /// </summary>
         public static Image GetImageFromBytes(byte[] data)
         {
             MemoryStream stream = new MemoryStream(data);
             Bitmap i = (Bitmap)Image.FromStream(stream);
-            stream.Dispose();
             if (i.PixelFormat == PixelFormat.Format32bppArgb) return (Image)i;
             Bitmap b = new Bitmap(i.Width, i.Height, PixelFormat.Format32bppArgb);
             using (Graphics graphics = Graphics.FromImage(b))
             {
-                graphics.DrawImage(i, Point.Empty);
+                graphics.DrawImage(i, 0, 0, i.Width, i.Height);
             }
             i.Dispose();
+            stream.Dispose();
             return (Image)b;
         }
 

@@ -116,8 +116,8 @@ namespace NFSSABooster
                 byte[] entirefile = VinylContainer.GetImageBytesFromPack(name + ".layer1");
                 string md5 = Utility.GetMD5(entirefile);
                 string tempfolder = BPath.GetTemp(@"cc\" + Utility.GetMD5(name) + @"\");
-                // The file named "0" holds the MD5 of the source image. It is written before the
-                // layers, so a run that stops partway leaves stale layers that still look valid.
+                // The file named "0" holds the MD5 of the source image. It is written after the
+                // layers, so a run that stops partway leaves no matching marker and extracts again.
                 if (File.Exists(tempfolder+"0") && File.ReadAllText(tempfolder+"0") == md5)
                 {
                     return;
@@ -154,11 +154,12 @@ namespace NFSSABooster
 
                 b.Dispose();
                 b = null;
-                File.WriteAllText(tempfolder+"0", md5, Encoding.ASCII);
                 for (int i = 0; i <= coloring; i++)
                 {
                     ba[i].Save(tempfolder+(i+1).ToString(), ImageFormat.MemoryBmp);
+                    ba[i].Dispose();
                 }
+                File.WriteAllText(tempfolder+"0", md5, Encoding.ASCII);
 
             }
         }

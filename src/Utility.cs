@@ -54,9 +54,8 @@ namespace NFSSABooster
 
         public static string GetMD5(string data)
         {
-            // Encoding.ASCII turns every non-ASCII character into "?", so strings that differ only
-            // there share a hash.
-            return GetMD5(Encoding.ASCII.GetBytes(data));
+            // UTF-8 gives plain ASCII text the same bytes, and keeps other characters apart.
+            return GetMD5(Encoding.UTF8.GetBytes(data));
         }
 
         /// <summary>

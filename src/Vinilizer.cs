@@ -70,9 +70,9 @@ namespace NFSSABooster
 			// Clears the whole 512- or 256-pixel target before drawing, so slots left as "0" come
 			// out fully transparent rather than keeping the previous call's decals.
 			DecalizerRT.MakeTransparent(Color.Transparent);
-            using (Graphics nfssa = Graphics.FromImage(DecalizerRT))
+            using (Graphics graphics = Graphics.FromImage(DecalizerRT))
             {
-				nfssa.Clear(Color.Transparent);
+				graphics.Clear(Color.Transparent);
                 for (int i = 0; i < t.Length; i++)
                 {
 					string decal = t[i];
@@ -109,8 +109,8 @@ namespace NFSSABooster
 							if (i == 13) y += 64;
 							
 							// Here x is still 0, so it needs no DRT_SCALE while y and size do.
-							nfssa.DrawImage(VinylContainer.GetDecal(decal), new Rectangle((int)(x), (int)(y*DRT_SCALE), (int)(256*DRT_SCALE), (int)(64*DRT_SCALE)), 0, 0, 256, 64, GraphicsUnit.Pixel, imageAttributes);
-							nfssa.DrawImage(VinylContainer.GetDecal(decal), new Rectangle((int)((x+256)*DRT_SCALE), (int)(y*DRT_SCALE), (int)(256*DRT_SCALE), (int)(64*DRT_SCALE)), 0, 0, 256, 64, GraphicsUnit.Pixel, imageAttributes);
+							graphics.DrawImage(VinylContainer.GetDecal(decal), new Rectangle((int)(x), (int)(y*DRT_SCALE), (int)(256*DRT_SCALE), (int)(64*DRT_SCALE)), 0, 0, 256, 64, GraphicsUnit.Pixel, imageAttributes);
+							graphics.DrawImage(VinylContainer.GetDecal(decal), new Rectangle((int)((x+256)*DRT_SCALE), (int)(y*DRT_SCALE), (int)(256*DRT_SCALE), (int)(64*DRT_SCALE)), 0, 0, 256, 64, GraphicsUnit.Pixel, imageAttributes);
                         }
                         else
                         {
@@ -136,7 +136,7 @@ namespace NFSSABooster
                                 x = 256;
                             }
 							
-							nfssa.DrawImage(VinylContainer.GetDecal(decal), new Rectangle((int)(x*DRT_SCALE), (int)(y*DRT_SCALE), (int)(256*DRT_SCALE), (int)(64*DRT_SCALE)), 0, 0, 256, 64, GraphicsUnit.Pixel, imageAttributes);
+							graphics.DrawImage(VinylContainer.GetDecal(decal), new Rectangle((int)(x*DRT_SCALE), (int)(y*DRT_SCALE), (int)(256*DRT_SCALE), (int)(64*DRT_SCALE)), 0, 0, 256, 64, GraphicsUnit.Pixel, imageAttributes);
                         }
                         imageAttributes.Dispose();
                     }
@@ -162,13 +162,13 @@ namespace NFSSABooster
             string w = lines[1];
 			string[] t = lines[2].Split(' ');
 			fRGB color = fRGB.FromStringHSV(t[0], t[1], t[2]);
-            using (Graphics nfssa = Graphics.FromImage(VinilizerRT))
+            using (Graphics graphics = Graphics.FromImage(VinilizerRT))
             {
                 using (SolidBrush backgroundBrush = new SolidBrush(Color.FromArgb((int)(color.R*255), (int)(color.G*255), (int)(color.B*255))))
                 {
                     // A 2048 fill covers the target at every quality, because GDI+ clips whatever
                     // lies past the bitmap edge.
-                    nfssa.FillRectangle(backgroundBrush, 0, 0, 2048, 2048);
+                    graphics.FillRectangle(backgroundBrush, 0, 0, 2048, 2048);
                 }
                 for (int i = 3; i < lines.Length; i++)
                 {
@@ -189,26 +189,25 @@ namespace NFSSABooster
                     float a = ((Convert.ToSingle(coords[3]) / 150.0f) - 1.0f);
                     float b = ((Convert.ToSingle(coords[4]) / 180.0f) - 1.0f);
 
-                    Vinylnfo nfso;
+                    Vinylnfo info;
 					if (vinyl.StartsWith("CREWLOGO"))
-						VinylContainer.GetCrewVinyl(vinyl, w, out nfso);
+						VinylContainer.GetCrewVinyl(vinyl, w, out info);
 					else
-						VinylContainer.GetVinyl(vinyl, out nfso);
+						VinylContainer.GetVinyl(vinyl, out info);
 					
-                    // THIS IS THE REAL DEAL
-                    if (nfso.usevd)
+                    if (info.usevd)
                     {
                         // Layer 0 of a usevd vinyl is rebuilt for every line, so the previous tint
                         // is disposed first.
-                        if (nfso.layers[0] != null)
+                        if (info.layers[0] != null)
                         {
-                            nfso.layers[0].Dispose();
-                            nfso.layers[0] = null;
+                            info.layers[0].Dispose();
+                            info.layers[0] = null;
                         }
                         // Mode 1 recolours in a single pass. The source's red and green channels
                         // weight the first two colours, and alpha becomes (R*a1 + G*a2) * A,
                         // clamped to 1.
-                        if (nfso.coloring == 1)
+                        if (info.coloring == 1)
                         {
 							string[] baserg = color2[0].Split(',');
 							string[] alphargb = color2[1].Split(',');
@@ -216,21 +215,21 @@ namespace NFSSABooster
 							fRGB alphar = fRGB.FromStringHSV(alphargb[0], alphargb[1], alphargb[2]);
 							float baseralpha = (Convert.ToSingle(baserg[3]) / 100);
 							float alpharalpha = (Convert.ToSingle(alphargb[3]) / 100);
-                            Bitmap nfsa = new Bitmap(nfso.layers[1]);
-							BitmapData nfsb = nfsa.LockBits(new Rectangle(0, 0, nfsa.Width, nfsa.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+                            Bitmap tinted = new Bitmap(info.layers[1]);
+							BitmapData bits = tinted.LockBits(new Rectangle(0, 0, tinted.Width, tinted.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 							unsafe
 							{
-								byte* ptr = (byte*)nfsb.Scan0.ToPointer();
+								byte* ptr = (byte*)bits.Scan0.ToPointer();
 								float originalAlpha = 0;
 								float red = 0;
 								float green = 0;
-								for (int h = 0; h < nfsb.Height; h++)
+								for (int h = 0; h < bits.Height; h++)
 								{
-									for (int j = 0; j < nfsb.Width; j++)
+									for (int j = 0; j < bits.Width; j++)
 									{
 										// The pixel layout is BGRA, so index 3 is alpha, 2 is red,
 										// 1 is green and 0 is blue.
-										byte* pixel = ptr + (h * nfsb.Stride) + (j * 4);
+										byte* pixel = ptr + (h * bits.Stride) + (j * 4);
 										originalAlpha = (pixel[3] / 255.0f);
 										red = (pixel[2] / 255.0f);
 										green = (pixel[1] / 255.0f);
@@ -241,10 +240,10 @@ namespace NFSSABooster
 									}
 								}
 							}
-							nfsa.UnlockBits(nfsb);
-                            nfso.layers[0] = (Image)nfsa;
+							tinted.UnlockBits(bits);
+                            info.layers[0] = tinted;
                         }
-                        else if (nfso.coloring == 2)
+                        else if (info.coloring == 2)
                         {
 							string[] baserg = color2[0].Split(',');
 							string[] alphargb = color2[1].Split(',');
@@ -255,20 +254,20 @@ namespace NFSSABooster
 							float baseralpha = (Convert.ToSingle(baserg[3]) / 100);
 							float alpharalpha = (Convert.ToSingle(alphargb[3]) / 100);
 							float blueralpha = (Convert.ToSingle(bluergb[3]) / 100);
-                            Bitmap nfsa = new Bitmap(nfso.layers[1]);
-							BitmapData nfsb = nfsa.LockBits(new Rectangle(0, 0, nfsa.Width, nfsa.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
+                            Bitmap tinted = new Bitmap(info.layers[1]);
+							BitmapData bits = tinted.LockBits(new Rectangle(0, 0, tinted.Width, tinted.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 							unsafe
 							{
-								byte* ptr = (byte*)nfsb.Scan0.ToPointer();
+								byte* ptr = (byte*)bits.Scan0.ToPointer();
 								float originalAlpha = 0;
 								float red = 0;
 								float green = 0;
 								float blue = 0;
-								for (int h = 0; h < nfsb.Height; h++)
+								for (int h = 0; h < bits.Height; h++)
 								{
-									for (int j = 0; j < nfsb.Width; j++)
+									for (int j = 0; j < bits.Width; j++)
 									{
-										byte* pixel = ptr + (h * nfsb.Stride) + (j * 4);
+										byte* pixel = ptr + (h * bits.Stride) + (j * 4);
 										originalAlpha = (pixel[3] / 255.0f);
 										red = (pixel[2] / 255.0f);
 										green = (pixel[1] / 255.0f);
@@ -280,26 +279,26 @@ namespace NFSSABooster
 									}
 								}
 							}
-							nfsa.UnlockBits(nfsb);
-                            nfso.layers[0] = (Image)nfsa;
+							tinted.UnlockBits(bits);
+                            info.layers[0] = tinted;
                         }
                         // The pixels already carry the tint, so the later draw of layer 0 uses
                         // colour 180,0,9 at 100% alpha instead of colour 0 again.
                         color2[0] = "180,0,9,100";
                     }
 
-                    float lx = nfso.posx * RT_SCALEX;
-                    float ly = nfso.posy * RT_SCALEY;
-                    float sx = nfso.sizew;
-                    float sy = nfso.sizeh;
-                    float wx = sx * nfso.dscalex * RT_SCALEX;
-                    float wy = sy * nfso.dscaley * RT_SCALEY;
+                    float lx = info.posx * RT_SCALEX;
+                    float ly = info.posy * RT_SCALEY;
+                    float sx = info.sizew;
+                    float sy = info.sizeh;
+                    float wx = sx * info.dscalex * RT_SCALEX;
+                    float wy = sy * info.dscaley * RT_SCALEY;
 
-                    lx += nfso.transx * RT_SCALEX * x;
-                    ly += nfso.transy * RT_SCALEY * y;
+                    lx += info.transx * RT_SCALEX * x;
+                    ly += info.transy * RT_SCALEY * y;
 
-                    float scx = nfso.scalex;
-                    float scy = nfso.scaley;
+                    float scx = info.scalex;
+                    float scy = info.scaley;
                     // A negative stretch caps the scale percentage at 100, so shrinking removes at
                     // most the full width.
                     if (z < 0) scx = Math.Min(scx, 100);
@@ -315,16 +314,16 @@ namespace NFSSABooster
                     lx -= xd / 2;
                     ly -= yd / 2;
 
-                    float rr = nfso.rotate * b;
-					rr = nfso.defrot + rr;
+                    float rr = info.rotate * b;
+					rr = info.defrot + rr;
 
-                    for (int u = 0; u < nfso.layers.Length; u++)
+                    for (int u = 0; u < info.layers.Length; u++)
                     {
                         // A usevd vinyl draws only its pre-tinted layer 0. Layer 1 is only the
                         // source image.
-                        if (nfso.usevd && u > 0) continue;
+                        if (info.usevd && u > 0) continue;
 
-                        if (nfso.layers[u] != null)
+                        if (info.layers[u] != null)
                         {
 							string[] rgb = color2[u].Split(',');
 							fRGB col = fRGB.FromStringHSV(rgb[0], rgb[1], rgb[2]);
@@ -338,61 +337,58 @@ namespace NFSSABooster
 							new float[]{0, 0, 0, alpha, 0},
 							new float[]{0, 0, 0, 0, 0}}));
 							
-							if (nfso.mirroring == 0)
+							if (info.mirroring == 0)
                             {
 								// The rotation is about the vinyl's centre. Translating to the
 								// centre and drawing at -w/2,-h/2 does this, and ResetTransform
 								// stops the offset from carrying over to the next draw.
-								nfssa.TranslateTransform(lx + (wx / 2), ly + (wy / 2));
-								nfssa.RotateTransform(rr);
-								nfssa.DrawImage(nfso.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
-								nfssa.ResetTransform();
+								graphics.TranslateTransform(lx + (wx / 2), ly + (wy / 2));
+								graphics.RotateTransform(rr);
+								graphics.DrawImage(info.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
+								graphics.ResetTransform();
 							}
-							else if (nfso.mirroring == 1)
+							else if (info.mirroring == 1)
 							{
 								// The first copy is shifted down by half the target height, and
 								// the second copy is placed at its reflection about that centre
 								// line.
-								float raaaapes = ly + (RT_Y * RT_SCALEY / 2.0f);
-								float urmom = raaaapes - (RT_Y * RT_SCALEY / 2.0f);
-								urmom = (RT_Y * RT_SCALEY / 2.0f) - urmom - wy;
+								float firstY = ly + (RT_Y * RT_SCALEY / 2.0f);
+								float mirroredY = firstY - (RT_Y * RT_SCALEY / 2.0f);
+								mirroredY = (RT_Y * RT_SCALEY / 2.0f) - mirroredY - wy;
 								
-								nfssa.TranslateTransform(lx + (wx / 2), raaaapes + (wy / 2));
-								nfssa.RotateTransform(rr);
-								nfssa.DrawImage(nfso.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
-								nfssa.ResetTransform();
+								graphics.TranslateTransform(lx + (wx / 2), firstY + (wy / 2));
+								graphics.RotateTransform(rr);
+								graphics.DrawImage(info.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
+								graphics.ResetTransform();
 								
-								nfssa.TranslateTransform(lx + (wx / 2), urmom + (wy / 2));
-								nfssa.RotateTransform(-rr);
+								graphics.TranslateTransform(lx + (wx / 2), mirroredY + (wy / 2));
+								graphics.RotateTransform(-rr);
 								// A negative height flips the second copy vertically, and its
 								// rotation is negated so that it mirrors the first.
-								nfssa.DrawImage(nfso.layers[u], new Rectangle((int)(-wx/2), (int)(wy/2), (int)wx, (int)-wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
-								nfssa.ResetTransform();
+								graphics.DrawImage(info.layers[u], new Rectangle((int)(-wx/2), (int)(wy/2), (int)wx, (int)-wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
+								graphics.ResetTransform();
 							}
-							else if (nfso.mirroring == 2)
+							else if (info.mirroring == 2)
 							{
-								float raaaapes = ly + (RT_Y * RT_SCALEY / 2.0f);
-								float urmom = raaaapes - (RT_Y * RT_SCALEY / 2.0f);
-								urmom = (RT_Y * RT_SCALEY / 2.0f) - urmom - wy;
+								float firstY = ly + (RT_Y * RT_SCALEY / 2.0f);
+								float mirroredY = firstY - (RT_Y * RT_SCALEY / 2.0f);
+								mirroredY = (RT_Y * RT_SCALEY / 2.0f) - mirroredY - wy;
 								
-								nfssa.TranslateTransform(lx + (wx / 2), raaaapes + (wy / 2));
-								nfssa.RotateTransform(rr);
-								nfssa.DrawImage(nfso.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
-								nfssa.ResetTransform();
+								graphics.TranslateTransform(lx + (wx / 2), firstY + (wy / 2));
+								graphics.RotateTransform(rr);
+								graphics.DrawImage(info.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
+								graphics.ResetTransform();
 								
-								nfssa.TranslateTransform(lx + (wx / 2), urmom + (wy / 2));
+								graphics.TranslateTransform(lx + (wx / 2), mirroredY + (wy / 2));
 								// The second copy is rotated 180 - rr, not flipped.
-								nfssa.RotateTransform(180.0f-rr);
-								nfssa.DrawImage(nfso.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
-								nfssa.ResetTransform();
+								graphics.RotateTransform(180.0f-rr);
+								graphics.DrawImage(info.layers[u], new Rectangle((int)(-wx/2), (int)(-wy/2), (int)wx, (int)wy), 0, 0, sx, sy, GraphicsUnit.Pixel, imageAttributes);
+								graphics.ResetTransform();
 							}
 
                             imageAttributes.Dispose();
                         }
                     }
-
-                    // AND DONE!
-                    nfso = null;
                 }
             }
             // The result is saved as BMP, whereas the decal target is saved as PNG.

@@ -12,7 +12,7 @@ namespace NFSSABooster
         private static VinilizerQuality _Quality = VinilizerQuality.HIGH;
         public static VinilizerQuality Quality { get { return _Quality; } }
         private static float RT_SCALEX = 4.0f / 3.0f;
-        private static float RT_SCALEY = 1024.0f / 592.0f;
+        private static float RT_SCALEY = 1024.0f / RT_Y;
         private static float DRT_SCALE = 1.0f;
         private static Bitmap VinilizerRT = new Bitmap(1024, 1024);
         private static Bitmap DecalizerRT = new Bitmap(512, 512, PixelFormat.Format32bppArgb);
@@ -35,21 +35,21 @@ namespace NFSSABooster
                     // The X scale maps the 768-wide layout space onto the target, for example 768
                     // * 8/3 = 2048. The Y scale maps 592 onto the same side.
                     RT_SCALEX = 8.0f / 3.0f;
-                    RT_SCALEY = 2048.0f / 592.0f;
+                    RT_SCALEY = 2048.0f / RT_Y;
                     DRT_SCALE = 1.0f;
                     VinilizerRT = new Bitmap(2048, 2048);
                     DecalizerRT = new Bitmap(512, 512, PixelFormat.Format32bppArgb);
                     break;
                 case VinilizerQuality.HIGH:
                     RT_SCALEX = 4.0f / 3.0f;
-                    RT_SCALEY = 1024.0f / 592.0f;
+                    RT_SCALEY = 1024.0f / RT_Y;
                     DRT_SCALE = 1.0f;
                     VinilizerRT = new Bitmap(1024, 1024);
                     DecalizerRT = new Bitmap(512, 512, PixelFormat.Format32bppArgb);
                     break;
                 case VinilizerQuality.MEDIUM:
                     RT_SCALEX = 2.0f / 3.0f;
-                    RT_SCALEY = 512.0f / 592.0f;
+                    RT_SCALEY = 512.0f / RT_Y;
                     DRT_SCALE = 0.5f;
                     VinilizerRT = new Bitmap(512, 512);
                     DecalizerRT = new Bitmap(256, 256, PixelFormat.Format32bppArgb);

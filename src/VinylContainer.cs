@@ -121,7 +121,7 @@ namespace NFSSABooster
         {
             MemoryStream stream = new MemoryStream(data);
             Bitmap i = (Bitmap)Image.FromStream(stream);
-            if (i.PixelFormat == PixelFormat.Format32bppArgb) return (Image)i;
+            if (i.PixelFormat == PixelFormat.Format32bppArgb) return i;
             Bitmap b = new Bitmap(i.Width, i.Height, PixelFormat.Format32bppArgb);
             using (Graphics graphics = Graphics.FromImage(b))
             {
@@ -129,7 +129,7 @@ namespace NFSSABooster
             }
             i.Dispose();
             stream.Dispose();
-            return (Image)b;
+            return b;
         }
 
         public static Image GetImageFromPack(string name)

@@ -15,44 +15,44 @@ namespace NFSSABooster
 		public static fRGB FromStringHSV(string h, string s, string v)
 		{
             fRGB result = new fRGB();
-            float s3h = Convert.ToSingle(h) / 360.0f;
-            float s3s = Convert.ToSingle(s) / 9.0f;
-            float s3v = Convert.ToSingle(v) / 9.0f;
-            int i = (int)Math.Floor(s3h * 6.0f);
-            float f = s3h * 6.0f - i;
-            float p = s3v * (1.0f - s3s);
-            float q = s3v * (1.0f - f * s3s);
-            float t = s3v * (1.0f - (1.0f - f) * s3s);
+            float hue = Convert.ToSingle(h) / 360.0f;
+            float saturation = Convert.ToSingle(s) / 9.0f;
+            float value = Convert.ToSingle(v) / 9.0f;
+            int i = (int)Math.Floor(hue * 6.0f);
+            float f = hue * 6.0f - i;
+            float p = value * (1.0f - saturation);
+            float q = value * (1.0f - f * saturation);
+            float t = value * (1.0f - (1.0f - f) * saturation);
             // A hue of 360 floors to i = 6, and the modulo wraps it back to case 0.
             switch (i % 6)
             {
                 case 0:
-                    result.R = s3v;
+                    result.R = value;
                     result.G = t;
                     result.B = p;
                     break;
                 case 1:
                     result.R = q;
-                    result.G = s3v;
+                    result.G = value;
                     result.B = p;
                     break;
                 case 2:
                     result.R = p;
-                    result.G = s3v;
+                    result.G = value;
                     result.B = t;
                     break;
                 case 3:
                     result.R = p;
                     result.G = q;
-                    result.B = s3v;
+                    result.B = value;
                     break;
                 case 4:
                     result.R = t;
                     result.G = p;
-                    result.B = s3v;
+                    result.B = value;
                     break;
                 case 5:
-                    result.R = s3v;
+                    result.R = value;
                     result.G = p;
                     result.B = q;
                     break;

@@ -119,7 +119,7 @@ namespace NFSSABooster
                                 Program.OnEnableBooster();
                             }
                             LastActivity = Data;
-                            LADT = DateTime.Now;
+                            LastActivityChange = DateTime.Now;
                         }
                     }
                     else
@@ -128,7 +128,7 @@ namespace NFSSABooster
                         {
                             // Connecting clears once the script has been silent for over 6 s, two
                             // check intervals.
-                            if ((DateTime.Now - LADT).TotalMilliseconds > 6000) Connecting = false;
+                            if ((DateTime.Now - LastActivityChange).TotalMilliseconds > 6000) Connecting = false;
                         }
                     }
                 }
@@ -138,6 +138,6 @@ namespace NFSSABooster
         /// <summary>
         /// Time of the last seen change of scriptactivity while not active.
         /// </summary>
-        private static DateTime LADT;
+        private static DateTime LastActivityChange;
     }
 }

@@ -52,8 +52,7 @@ namespace NFSSABooster
                 // characters of the prefix are cut, so "REDIRECTTO:a.png" leads to "a.png".
                 if (redirectedto.StartsWith("REDIRECTTO:"))
                 {
-                    string s = redirectedto.Substring(11);
-                    return GetFile(s, filename);
+                    return GetFile(redirectedto.Substring(11), filename);
                 }
                 return result;
             }
@@ -77,8 +76,7 @@ namespace NFSSABooster
                         string redirectedto = Encoding.ASCII.GetString(result);
                         if (redirectedto.StartsWith("REDIRECTTO:"))
                         {
-                            string s = redirectedto.Substring(11);
-                            return GetFile(s, filename);
+                            return GetFile(redirectedto.Substring(11), filename);
                         }
                         return result;
                     }

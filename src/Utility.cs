@@ -66,8 +66,7 @@ namespace NFSSABooster
             var sb = new StringBuilder();
             foreach (byte b in bytes)
             {
-                var hex = b.ToString("x2");
-                sb.Append(hex);
+                sb.Append(b.ToString("x2"));
             }
             return sb.ToString();
         }
